@@ -1,0 +1,13 @@
+namespace DllSmClientMan
+{
+  class SmComponentRegisterQuery
+  {
+    public long type;
+    public string oid;
+  }
+
+  class SmComponentRegisterResult
+  {
+    public string UID;
+  }
+}
