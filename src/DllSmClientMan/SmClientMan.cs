@@ -949,7 +949,7 @@ namespace DllSmClientMan
 
             try
             {
-                DirectoryInfo directoryInfo = new DirectoryInfo(".\\Talk");
+                DirectoryInfo directoryInfo = new DirectoryInfo("Talk");
                 if (!directoryInfo.Exists)
                 {
                     directoryInfo.Create();

@@ -6,6 +6,7 @@ using LogLib;
 using System.Xml;
 using System.Xml.Xsl;
 using System.Xml.XPath;
+using Formatting = Newtonsoft.Json.Formatting;
 
 using CommonLib;
 using CommonLib.Channels;

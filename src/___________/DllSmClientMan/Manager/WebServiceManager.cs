@@ -12,7 +12,7 @@ using LogLib;
 
 namespace DllSmClientMan
 {
-    class WebServiceManager : System.IDisposable
+    partial class WebServiceManager : System.IDisposable
     {
         private string SESSION_NAME = "Session_ID";
 
@@ -1021,7 +1021,7 @@ namespace DllSmClientMan
             else
                 iHttpPort = m_nPort;
             string strURL = m_strHttp + m_strAddress + ":" + (int)iHttpPort + "/v1/system/filedownload/" + nIndex;
-            uniqueFileName = ".\\Talk\\" + uniqueFileName;
+            uniqueFileName = Path.Combine("Talk", uniqueFileName);
             if (File.Exists(uniqueFileName) == true)
             {
                 File.Delete(uniqueFileName);

@@ -2,7 +2,7 @@ using System;
 
 namespace DllSmClientMan
 {
-    public class ActionRequest
+    public class ActionRequest : CommonLib.BaseObj
     {
         public string id;
         public string type;
