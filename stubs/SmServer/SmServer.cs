@@ -14,8 +14,6 @@ namespace SmStandIn
 {
     public class SmServer
     {
-        public static readonly string[] MonitoringKinds = { "HealthMonitoring", "Status", "RaidInfo", "DBUpdate" };
-
         private readonly object m_lock = new object();
         private readonly JObject m_data;
         private readonly string m_strSmGuid;
@@ -25,7 +23,8 @@ namespace SmStandIn
         private readonly Dictionary<string, JArray> m_channels = new Dictionary<string, JArray>();
         private readonly HashSet<string> m_sessions = new HashSet<string>();
         private readonly List<JObject> m_events = new List<JObject>();
-        private readonly Dictionary<string, List<JObject>> m_monitoring = new Dictionary<string, List<JObject>>();
+        private readonly Dictionary<string, List<JObject>> m_monitoring =
+            new[] { "HealthMonitoring", "Status", "RaidInfo", "DBUpdate" }.ToDictionary(k => k, k => new List<JObject>());
         private readonly List<string> m_deleted = new List<string>();
         private JObject m_lastLicense;
         private int m_nHeartbeats;
@@ -44,24 +43,15 @@ namespace SmStandIn
             }
             foreach (JObject src in m_data["components"])
             {
-                JObject comp = MakeComponent(Norm((string)src["guid"]), (string)src["oid"], 3);
-                JObject copy = (JObject)src.DeepClone();
-                copy.Remove("mg");
-                copy.Remove("channels");
-                Merge(comp, copy);
-                string strGuid = Norm((string)comp["guid"]);
+                // a device: the data file's fields over default values; "mg" = oid of the media gateway holding it ("" = none)
+                string strGuid = Norm((string)src["guid"]);
+                JObject comp = MakeComponent(strGuid, (string)src["oid"], 3);
+                Merge(comp, src);
+                comp.Remove("mg");
+                comp.Remove("channels");
                 m_components[strGuid] = comp;
                 m_componentMg[strGuid] = (string)src["mg"] ?? "";
-                JArray channels = new JArray();
-                foreach (JObject ch in (JArray)src["channels"] ?? new JArray())
-                {
-                    channels.Add(MakeChannel(ch));
-                }
-                m_channels[strGuid] = channels;
-            }
-            foreach (string strKind in MonitoringKinds)
-            {
-                m_monitoring[strKind] = new List<JObject>();
+                m_channels[strGuid] = new JArray(((JArray)src["channels"] ?? new JArray()).Select(ch => MakeChannel((JObject)ch)));
             }
         }
 
@@ -419,12 +409,13 @@ namespace SmStandIn
                 case "GET components":
                     return m_components.ContainsKey(strGuid) ? m_components[strGuid].DeepClone() : (object)404;
                 case "PUT components":
-                    m_components[strGuid] = (JObject)Parse(strBody);
+                    JObject component = (JObject)Parse(strBody);
+                    m_components[strGuid] = component;
                     if (!m_channels.ContainsKey(strGuid))
                     {
                         m_channels[strGuid] = new JArray();
                     }
-                    return null;
+                    return new JObject { ["name"] = component["name"], ["type"] = component["type"], ["guid"] = strGuid, ["oid"] = component["oid"], ["createTime"] = component["createTime"] };
                 case "DELETE components":
                 case "DELETE servers":
                     if (!m_components.Remove(strGuid))

@@ -72,7 +72,6 @@ namespace DllSmClientMan
                     if(entity != null)
                     {
                         entity.ParentUuid = channelUuid;
-                        channel.m_lstEntity.Add(entity.Uuid, entity.Type);
                         lstEntity.Add(entity);
                     }
                 }
