@@ -185,27 +185,32 @@ namespace DllSmClientMan
             return true;
         }
 
+        // The next queued event once logged in; null (after a short pause) while there is none to send.
+        private EventObj DequeueWhenLogined(Queue<EventObj> queue)
+        {
+            if (m_bLogined)
+            {
+                lock (queue)
+                {
+                    if (queue.Count > 0)
+                    {
+                        return queue.Dequeue();
+                    }
+                }
+            }
+
+            Thread.Sleep(100);
+            return null;
+        }
+
         // Sends the events whose type (and source) the SM's event filter asks for.
         protected void SendEventThread()
         {
             while (m_bThread)
             {
-                EventObj EvtObj = null;
-
-                if (m_bLogined)
-                {
-                    lock (m_queEventData)
-                    {
-                        if (m_queEventData.Count > 0)
-                        {
-                            EvtObj = m_queEventData.Dequeue();
-                        }
-                    }
-                }
-
+                EventObj EvtObj = DequeueWhenLogined(m_queEventData);
                 if (EvtObj == null)
                 {
-                    Thread.Sleep(100);
                     continue;
                 }
 
@@ -229,22 +234,9 @@ namespace DllSmClientMan
         {
             while (m_bThread)
             {
-                EventObj EvtObj = null;
-
-                if (m_bLogined)
-                {
-                    lock (m_queMonitoringData)
-                    {
-                        if (m_queMonitoringData.Count > 0)
-                        {
-                            EvtObj = m_queMonitoringData.Dequeue();
-                        }
-                    }
-                }
-
+                EventObj EvtObj = DequeueWhenLogined(m_queMonitoringData);
                 if (EvtObj == null)
                 {
-                    Thread.Sleep(100);
                     continue;
                 }
 

@@ -7,11 +7,11 @@ namespace CommonLib.Channels
 {
     public enum CHANNEL_TYPE { NONE = 0, MGMT_SERVER = 1, MEDIA_GATEWAY = 2, RECORDER = 3, Server = 4, CAM = 5 }
 
-    public enum RECORDER_TYPE { NONE = 0, NVR = 1, DVR = 2 }
+    public enum RECORDER_TYPE { NONE = 0 }
 
     public enum ADDRESS_TYPE { CONTROL_ADDR = 0, TCP = CONTROL_ADDR, MEDIA_AND_HTTP_ADDR = 1, HTTP = MEDIA_AND_HTTP_ADDR, RTSP_ADDR = 2, RTSP = RTSP_ADDR, WAN_ADDR = 3, WAN = WAN_ADDR, HTTPS = 4 }
 
-    public enum CONNECT_TYPE { STATIC = 0, DDNS = 1 }
+    public enum CONNECT_TYPE { STATIC = 0 }
 
     public enum DEVICE_PROTOCOL_TYPE { NONE = 0 }
 
@@ -202,7 +202,6 @@ namespace CommonLib.Channels
     public class VideoProfileInfo
     {
         public Guid m_nCamUuid;
-        public PROFILE_TYPE m_nProfileType;
     }
 
     [Serializable]
@@ -215,7 +214,7 @@ namespace CommonLib.Channels
             List<VideoProfileInfo> lstInfo = new List<VideoProfileInfo>();
             foreach (PROFILE_TYPE nType in m_lstProfile.Keys)
             {
-                lstInfo.Add(new VideoProfileInfo { m_nCamUuid = Uuid, m_nProfileType = nType });
+                lstInfo.Add(new VideoProfileInfo { m_nCamUuid = Uuid });
             }
             return lstInfo;
         }

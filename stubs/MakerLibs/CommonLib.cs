@@ -76,8 +76,6 @@ namespace CommonLib
         private List<IManInputSink> m_lstInputSink = new List<IManInputSink>();
         private int m_nSeqID;
 
-        public MAN_TYPE ManType { get { return m_nManType; } }
-
         public IManInput GetInput()
         {
             lock (m_lstInput) { return m_lstInput.FirstOrDefault(); }
@@ -344,9 +342,9 @@ namespace CommonLib.IManager
 
 namespace CommonLib.IManager.Event
 {
-    public enum EVENT_TYPE { NONE = 0, MOTION = 1, ALARM_IN = 2, VIDEO_LOSS = 3, CONNECTION = 4, MONITORING = 100 }
+    public enum EVENT_TYPE { NONE = 0, MOTION = 1, ALARM_IN = 2, VIDEO_LOSS = 3, MONITORING = 100 }
 
-    public enum SUB_EVENT_TYPE { NONE = 0, START = 1, STOP = 2 }
+    public enum SUB_EVENT_TYPE { NONE = 0, START = 1 }
 
     // What an event tells besides its type and source (the data of an EventObj).
     public class EventInfo : BaseObj

@@ -9,11 +9,12 @@ using CommonLib;
 
 namespace LogLib
 {
-    public enum SUB_LOG_TYPE { SUB_LOG_INFO = 0, SUB_LOG_ERROR = 1 }
+    public enum SUB_LOG_TYPE { SUB_LOG_ERROR = 1 }
 
-    public enum MSGTYPE { MSGTYPE_ERROR = 1, MSGTYPE_INFO = 3 }
+    public enum MSGTYPE { MSGTYPE_ERROR = 1 }
 
-    // Writes the log to Log/DllSmClientMan.log beside the program; levels above LogLevel (settings, default 3) are left out.
+    // Writes the log to Log/DllSmClientMan.log beside the program, level 1 also to the console's error output;
+    // levels above LogLevel (settings, default 3) are left out.
     public static class LogManager
     {
         private static readonly object m_objLock = new object();
@@ -31,6 +32,10 @@ namespace LogLib
                 string strFolder = Path.Combine(AppContext.BaseDirectory, "Log");
                 Directory.CreateDirectory(strFolder);
                 File.AppendAllText(Path.Combine(strFolder, "DllSmClientMan.log"), strLine + Environment.NewLine);
+            }
+            if (nLevel <= 1)
+            {
+                Console.Error.WriteLine(strLine);
             }
         }
 
@@ -75,7 +80,7 @@ namespace NetworkLib
 
 namespace WebServiceStubDll
 {
-    public enum HTTP_STATUS_CODE { HTTP_SERVER_CONN_FAIL = 0, HTTP_OK = 200, HTTP_BAD_REQUEST = 400, HTTP_UNAUTHORIZED = 401, HTTP_NOT_FOUND = 404 }
+    public enum HTTP_STATUS_CODE { HTTP_SERVER_CONN_FAIL = 0, HTTP_OK = 200, HTTP_BAD_REQUEST = 400 }
 
     public class AsyncRequest
     {

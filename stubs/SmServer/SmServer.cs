@@ -27,7 +27,6 @@ namespace SmStandIn
             new[] { "HealthMonitoring", "Status", "RaidInfo", "DBUpdate" }.ToDictionary(k => k, k => new List<JObject>());
         private readonly List<string> m_deleted = new List<string>();
         private JObject m_lastLicense;
-        private int m_nHeartbeats;
         private int m_nLogins;
 
         private HttpListener m_listener;
@@ -91,26 +90,7 @@ namespace SmStandIn
             }
         }
 
-        // Makes the media gateway with that oid hold the component (a relocation done on the SM's side); "" = held by none.
-        public void SetComponentMg(string strGuid, string strMgOid)
-        {
-            lock (m_lock)
-            {
-                m_componentMg[Norm(strGuid)] = strMgOid ?? "";
-            }
-        }
-
         // ---- read access for tests (copies, taken under the lock) ----
-
-        public string SmGuid
-        {
-            get { return m_strSmGuid; }
-        }
-
-        public int HeartbeatCount
-        {
-            get { return Locked(() => m_nHeartbeats); }
-        }
 
         public int LoginCount
         {
@@ -160,12 +140,6 @@ namespace SmStandIn
         public JObject GetLastLicense()
         {
             return Locked(() => m_lastLicense == null ? null : (JObject)m_lastLicense.DeepClone());
-        }
-
-        // oid -> guid given by POST /v3/components/register (the data file's media gateways included)
-        public Dictionary<string, string> GetRegisteredOids()
-        {
-            return Locked(() => new Dictionary<string, string>(m_oidToGuid));
         }
 
         private T Locked<T>(Func<T> func)
@@ -267,7 +241,6 @@ namespace SmStandIn
                     case "GET /v3/components":
                         return ListComponents(req.QueryString["parent"]);
                     case "POST /V1/Heartbeat":
-                        m_nHeartbeats++;
                         return null;
                     case "POST /V1/Event":
                         m_events.Add((JObject)Parse(strBody));

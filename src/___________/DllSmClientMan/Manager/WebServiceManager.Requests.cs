@@ -50,8 +50,6 @@ namespace DllSmClientMan
 
             if (strMethod == "PUT")
                 httpRes = PUT(strURL, &strResBuffer, bReqBuffer);
-            else if (strMethod == "POST_SESSION")
-                httpRes = POST_SESSION(strURL, &strResBuffer, bReqBuffer);
             else
                 httpRes = POST(strURL, &strResBuffer, bReqBuffer);
 
@@ -65,13 +63,13 @@ namespace DllSmClientMan
             return AsyncPOST(strURL, &strResBuffer, Encoding.UTF8.GetBytes(strJson), bResend);
         }
 
-        public int LogInRequest(BaseComponent component, string strClientIp)
+        public unsafe int LogInRequest(BaseComponent component, string strClientIp)
         {
             string strURL = MakeURL("/V1/Session");
-            string strResponse;
+            string strResBuffer = "";
 
             m_strOID = "";
-            HTTP_STATUS_CODE httpRes = SEND("POST_SESSION", strURL, m_JsonMaker.ConvertLoginRequest(component, strClientIp), out strResponse);
+            HTTP_STATUS_CODE httpRes = POST_SESSION(strURL, &strResBuffer, Encoding.UTF8.GetBytes(m_JsonMaker.ConvertLoginRequest(component, strClientIp)));
 
             if (httpRes == HTTP_STATUS_CODE.HTTP_OK && !string.IsNullOrEmpty(m_strSessionID))
             {
