@@ -65,15 +65,6 @@ namespace SmStandIn
             }
         }
 
-        public string GetAddress(string strId)
-        {
-            lock (m_lock)
-            {
-                string strAddress;
-                return m_addresses.TryGetValue(strId, out strAddress) ? strAddress : null;
-            }
-        }
-
         private void AcceptLoop(TcpListener listener)
         {
             while (true)
