@@ -140,6 +140,11 @@ namespace DllSmClientMan
 
             UpdateTalkFile(false);
 
+            if (m_StwManager != null && m_StwManager.Connect(mgUuid) != 0)
+            {
+                return false;
+            }
+
             if (!m_bFirstLoginOK)
             {
                 List<Guid> lstComponent = m_WebSrvManager.GetComponentList(mgUuid);
@@ -170,11 +175,6 @@ namespace DllSmClientMan
 
                     ConnectDevice(lstObject, SUB_REQ_TYPE.ADD_COMPONENT);
                 }
-            }
-
-            if (m_StwManager != null)
-            {
-                m_StwManager.Connect(mgUuid);
             }
 
             m_WebSrvManager.ResendAuthorityFailEvents();

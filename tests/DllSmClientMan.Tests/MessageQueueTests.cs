@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using CommonLib;
 using CommonLib.Channels;
 using Newtonsoft.Json.Linq;
@@ -46,6 +48,29 @@ namespace DllSmClientMan.Tests
             Assert.Equal(Guid.Parse(DEVICE1), deleted.Uuid);
             Assert.Equal(Guid.Parse(MG_UUID), deleted.ParentUuid);
             Assert.Equal(CHANNEL_TYPE.RECORDER, deleted.ChannelType);
+        }
+
+        [Fact]
+        public void LoginWaitsForTheBrokerThenTheServersMessagesReachTheController()
+        {
+            Dictionary<string, string> settings = (Dictionary<string, string>)typeof(SystemConfig).GetProperty("Values", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            string strPort = settings["MQPort"];
+            settings["MQPort"] = "1";      // nobody listens there: the broker is down
+            try
+            {
+                m_Server.Start(SystemConfig.GetValue("SMPort", 0));
+                m_Controller.Send(REQ_TYPE.SERVICE_START, SUB_REQ_TYPE.NONE);
+                WaitFor(() => m_Server.LoginCount == 2);
+                Assert.DoesNotContain(m_Controller.Received<RequestObj>(), r => r.m_nSubCommand == SUB_REQ_TYPE.ADD_COMPONENT);
+            }
+            finally
+            {
+                settings["MQPort"] = strPort;
+            }
+
+            WaitFor(() => m_Controller.Received<RequestObj>().Any(r => r.m_nSubCommand == SUB_REQ_TYPE.ADD_COMPONENT));
+            m_Stomp.Send(MG_QUEUE, "{\"id\":\"a2\",\"type\":\"ActionPtzCtrl\",\"param\":{\"uid\":\"" + CAMERA11 + "\",\"index\":1}}");
+            WaitFor(() => m_Controller.Received<RequestObj>().Any(r => r.m_nCommand == REQ_TYPE.MG_ACTION));
         }
 
         [Fact]
