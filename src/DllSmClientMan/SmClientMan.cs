@@ -161,7 +161,8 @@ namespace DllSmClientMan
             m_nStatus = SERVICE_STATUS.STARTING;
             m_bFirstLoginOK = false;
             m_StwManager = new StwManager(this);
-            m_DdnsManager = new DdnsManager(this);
+            if (m_DdnsManager == null)
+                m_DdnsManager = new DdnsManager(this);
             m_bConnectMGMTThread = false;
 
             ThreadStart connectStart = new ThreadStart(this.ConnectMGMTThread);
@@ -205,6 +206,8 @@ namespace DllSmClientMan
             m_SendMonitoringDataThread.Name = "SendMonitoringDataThread";
             m_SendMonitoringDataThread.Start();
 
+            if (m_ResourceSendTimer != null)
+                m_ResourceSendTimer.Dispose();
             m_ResourceSendTimer = new System.Threading.Timer(new TimerCallback(this.OnTimer_ResourceSend), this, 10000, 5000);
             m_nHeartBeatFailCnt = 0;
 

@@ -30,6 +30,7 @@ namespace DllSmClientMan.Tests
             Assert.Equal(new[] { Guid.Parse(CAMERA11), Guid.Parse(CAMERA12) }, added[0].m_lstData.OfType<CameraEx>().Select(c => c.Uuid));
             Assert.Equal(5, added[0].m_lstData.OfType<BaseEntity>().Count());
             Assert.Equal(1, m_Server.LoginCount);
+            Assert.Null(System.Net.ServicePointManager.ServerCertificateValidationCallback);
         }
 
         [Fact]

@@ -28,6 +28,10 @@ namespace DllSmClientMan.Tests
             var networkInfo = m_Server.GetComponents()[MG_UUID]["networkInfo"];
             Assert.Equal("mg-ddns-1", (string)networkInfo["ddnsID"]);
             Assert.True((bool)networkInfo["useDdns"]);
+
+            Assert.Equal(200U, Register("mediagateway-headquarters-building-2").m_nStatus);
+            DDNSInfo info = new DDNSInfo { m_strHostName = "mg-ddns-1", m_strMACAddress = "00:11:22:33:44:55" };
+            Assert.Equal(0, new DdnsManager(m_SmClientMan, info, null).RegisterURLIPolisDDNS());
         }
 
         [Fact]

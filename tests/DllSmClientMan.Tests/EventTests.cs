@@ -57,6 +57,9 @@ namespace DllSmClientMan.Tests
             nvr.m_lstNvrSnmpData.Add(nvrData);
             DVRSnmpInfo dvr = new DVRSnmpInfo();
             dvr.m_lstDvrSnmpData.Add(new DVRSnmpData { m_Uuid = Guid.NewGuid(), m_nResCode = 3 });
+            DVRSnmpData dvrData = new DVRSnmpData { m_Uuid = Guid.NewGuid() };
+            dvrData.m_lstDiskInfo.Add(new SnmpDiskInfo { m_lstStrHDDCheck = { "OK" }, m_lstStrHDDFailStatus = { "NORMAL" }, m_lstStrHDDFullStatus = { "NOT-FULL" }, m_lstStrHDDTotalSize = { "2T" } });
+            dvr.m_lstDvrSnmpData.Add(dvrData);
             DriveGroupInfo raid = new DriveGroupInfo(Guid.NewGuid(), Guid.Parse(MG_UUID)) { m_strName = "raid" };
             raid.m_lstVirtualDiskInfo.Add(new VirtualDiskInfo { m_strName = "vd0", m_nTotalSpace = 100 });
             DBUpdateMsg dbUpdate = new DBUpdateMsg { uuid = DEVICE1, operation = 2 };
@@ -72,6 +75,7 @@ namespace DllSmClientMan.Tests
             {
                 Assert.Contains(m_Server.GetMonitoring("Status"), received => JToken.DeepEquals(received, JObject.Parse(strStatus)));
             }
+            Assert.Contains(m_Server.GetMonitoring("Status"), received => (string)received.SelectToken("Status[?(@.ID == '" + dvrData.m_Uuid + "')].AdditionalProperties.1_DISK_TOTAL") == "2048");
             Assert.Equal(JObject.Parse(maker.ConvertRaidInfo(raid)), m_Server.GetMonitoring("RaidInfo").Single(), JToken.EqualityComparer);
             Assert.Equal(JObject.Parse(maker.ConvertDBUpdateMsg(dbUpdate)), m_Server.GetMonitoring("DBUpdate").Single(), JToken.EqualityComparer);
             Assert.Empty(m_Server.GetEvents());

@@ -421,7 +421,7 @@ namespace DllSmClientMan
                             for (int i = 0; i < diskinfo.m_lstStrHDDCheck.Count; i++)
                             {
                                 smStatus.AdditionalProperties.Add(System.Convert.ToString(i + 1) + "_DISK_STATUS", Convert.ToString((int)ConvertMonitoringDiskStatus(diskinfo.m_lstStrHDDCheck[i], diskinfo.m_lstStrHDDFullStatus[i], diskinfo.m_lstStrHDDFailStatus[i])));
-                                smStatus.AdditionalProperties.Add(System.Convert.ToString(i + 1) + "_DISK_TOTAL", Convert.ToString(ConvertNvrSnmpHddSize(diskinfo.m_lstStrHDDTotalSize[i])));
+                                smStatus.AdditionalProperties.Add(System.Convert.ToString(i + 1) + "_DISK_TOTAL", Convert.ToString(ConvertDvrSnmpHddSize(diskinfo.m_lstStrHDDTotalSize[i])));
                             }
                         }
 

@@ -202,7 +202,7 @@ namespace DllSmClientMan
         public int ResourceMonitorSendRequest()
         {
             string strURL = MakeURL("/V1/Heartbeat");
-            Process process = Process.GetCurrentProcess();
+            using Process process = Process.GetCurrentProcess();
             DateTime now = DateTime.UtcNow;
             TimeSpan processorTime = process.TotalProcessorTime;
             double dElapsedMs = (now - m_LastResourceTime).TotalMilliseconds * Environment.ProcessorCount;

@@ -128,10 +128,10 @@ namespace DllSmClientMan
                     {
                         try
                         {
-                            foreach (KeyValuePair<string, string> pair in resHeaderInfo)
+                            foreach (string strKey in new List<string>(resHeaderInfo.Keys))
                             {
-                                string sResValue = response.Headers[pair.Key];
-                                resHeaderInfo[pair.Key] = sResValue;
+                                string sResValue = response.Headers[strKey];
+                                resHeaderInfo[strKey] = sResValue;
                             }
                         }
                         catch (System.Exception e)
@@ -157,6 +157,7 @@ namespace DllSmClientMan
                     iResultCode = (int)((HttpWebResponse)ex.Response).StatusCode;
 
                     string strResponse = new StreamReader(((HttpWebResponse)ex.Response).GetResponseStream()).ReadToEnd();
+                    ex.Response.Close();
 
                     LogManager.OutputDebugString("[V2 EXCEPTION] GET URL(" + strURL + ") Status(" + ex.Status.ToString() + ")" + "\nResponse : " + strResponse);
                 }
@@ -229,6 +230,7 @@ namespace DllSmClientMan
                     iResultCode = (int)((HttpWebResponse)ex.Response).StatusCode;
 
                     string strResponse = new StreamReader(((HttpWebResponse)ex.Response).GetResponseStream()).ReadToEnd();
+                    ex.Response.Close();
 
                     LogManager.OutputDebugString("[V2 EXCEPTION] GET_FILE URL(" + strURL + ") " + ex.Message + "\nResponse : " + strResponse);
                 }
@@ -306,6 +308,7 @@ namespace DllSmClientMan
                     iResultCode = (int)((HttpWebResponse)ex.Response).StatusCode;
 
                     String strResponse = new StreamReader(((HttpWebResponse)ex.Response).GetResponseStream()).ReadToEnd();
+                    ex.Response.Close();
 
                     LogManager.OutputDebugString("[V2 EXCEPTION] POST URL(" + strURL + ") Status(" + ex.Status.ToString() + ")" + "\nResponse : " + strResponse);
                 }
@@ -399,16 +402,19 @@ namespace DllSmClientMan
                     iResultCode = (int)((HttpWebResponse)ex.Response).StatusCode;
 
                     String strResponse = new StreamReader(((HttpWebResponse)ex.Response).GetResponseStream()).ReadToEnd();
+                    ex.Response.Close();
 
                     LogManager.OutputDebugString("[V2 EXCEPTION] PATCH URL(" + strURL + ") " + ex.Message + "\nResponse : " + strResponse);
                 }
                 else
                 {
+                    iResultCode = (int)HTTP_STATUS_CODE.HTTP_SERVER_CONN_FAIL;
                     LogManager.OutputDebugString(string.Format("[V2 EXCEPTION] PATCH URL({0}) WebExStatus({1})\n{2}", strURL, ex.Status, ex.ToString()));
                 }
             }
             catch (Exception e)
             {
+                iResultCode = (int)HTTP_STATUS_CODE.HTTP_SERVER_CONN_FAIL;
                 LogManager.OutputDebugString("[V2 EXCEPTION] PATCH PUT(" + strURL + ") " + e.Message + "\n" + e.StackTrace);
             }
             finally
@@ -484,6 +490,7 @@ namespace DllSmClientMan
                     iResultCode = (int)((HttpWebResponse)ex.Response).StatusCode;
 
                     String strResponse = new StreamReader(((HttpWebResponse)ex.Response).GetResponseStream()).ReadToEnd();
+                    ex.Response.Close();
 
                     LogManager.OutputDebugString("[V2 EXCEPTION] PUT URL(" + strURL + ") Status(" + ex.Status.ToString() + ")" + "\nResponse : " + strResponse);
                 }
@@ -563,6 +570,7 @@ namespace DllSmClientMan
                     iResultCode = (int)((HttpWebResponse)ex.Response).StatusCode;
 
                     String strResponse = new StreamReader(((HttpWebResponse)ex.Response).GetResponseStream()).ReadToEnd();
+                    ex.Response.Close();
 
                     LogManager.OutputDebugString("[V2 EXCEPTION] DELETE URL(" + strURL + ") Status(" + ex.Status.ToString() + ")" + "\nResponse : " + strResponse);
                 }
@@ -789,6 +797,8 @@ namespace DllSmClientMan
 
                         Monitor.Exit(authorityFailEventList);
                     }
+                    if (ex.Response != null)
+                        ex.Response.Close();
 
                     LogManager.OutputDebugString(1, this, string.Format("[WEB_EXCEPTION] WebServiceManager::ResponseCallback ReqURL[{0}] Msg => {1}", webRequest.RequestUri, ex.Message));
                 }
@@ -867,6 +877,7 @@ namespace DllSmClientMan
                                 LogManager.OutputDebugString(1, this, string.Format("[ERROR] WebServiceManager::ResponseCallback_Heartbeat m_SmClientMan is null"));
                             }
                         }
+                        httpResponse.Close();
                     }
                 }
                 catch (System.Exception e)
@@ -941,7 +952,6 @@ namespace DllSmClientMan
         {
             m_strAddress = strIp;
             m_nPort = nPort;
-            ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(AcceptAllCertifications);
 
             authorityFailEventList = new List<string>();
 

@@ -14,6 +14,7 @@ namespace DllSmClientMan
     {
         public DdnsManager(SmClientMan smClientMan, DDNSInfo Info, string strNicAddress)
         {
+            m_SmClientMan = smClientMan;
             m_DDNSInfo = Info;
             if (strNicAddress != null)
             {
@@ -205,6 +206,7 @@ namespace DllSmClientMan
                 pszString = Marshal.StringToHGlobalAnsi(strData);
                 IntPtr ptr = pszString;
                 IntPtr source = pszString;
+                szPath = new byte[Math.Max(szPath.Length, Encoding.Default.GetByteCount(strData))];
                 Marshal.Copy(source, szPath, 0, Encoding.Default.GetByteCount(strData));
                 Marshal.FreeHGlobal(source);
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
