@@ -24,14 +24,13 @@ namespace DllSmClientMan
 
         private string MakeURL(string strPath)
         {
-            bool bUseSSL = true;
             uint iHttpPort;
-            if (m_bUseSSL == bUseSSL)
+            if (m_bUseSSL)
                 iHttpPort = m_nSSLPort;
             else
                 iHttpPort = m_nPort;
 
-            return m_strHttp + m_strAddress + ":" + (int)iHttpPort + strPath;
+            return m_strHttp + m_strAddress + ":" + iHttpPort + strPath;
         }
 
         private unsafe HTTP_STATUS_CODE GET(string strURL, out string strResponse)

@@ -79,7 +79,7 @@ namespace DllSmClientMan
 
             if (hMACSHA256 != null)
             {
-                ((IDisposable)hMACSHA256).Dispose();
+                hMACSHA256.Dispose();
             }
 
             UTF8Encoding utf8 = new UTF8Encoding();
@@ -118,11 +118,11 @@ namespace DllSmClientMan
 
                 objResponseReader = new StreamReader(objResponseStream);
 
-                string sResolution = objResponseReader.ReadToEnd();
+                string strResponse = objResponseReader.ReadToEnd();
 
-                *strResBuffer = sResolution;
+                *strResBuffer = strResponse;
 
-                if (sResolution == "true")
+                if (strResponse == "true")
                 {
                     if (resHeaderInfo != null && resHeaderInfo.Count > 0)
                     {
@@ -174,10 +174,6 @@ namespace DllSmClientMan
             }
             finally
             {
-                if(response != null)
-                {
-                    HttpStatusCode resCode = response.StatusCode;
-                }
                 if (objResponseStream != null)
                     objResponseStream.Close();
             }
@@ -242,10 +238,6 @@ namespace DllSmClientMan
                     fileStream.Close();
                 }
 
-                if (response != null)
-                {
-                    HttpStatusCode resCode = response.StatusCode;
-                }
                 if (objResponseStream != null)
                     objResponseStream.Close();
             }
@@ -325,10 +317,6 @@ namespace DllSmClientMan
             }
             finally
             {
-                if (response != null)
-                {
-                    HttpStatusCode resCode = response.StatusCode;
-                }
                 if (responseStream != null)
                     responseStream.Close();
             }
@@ -415,14 +403,10 @@ namespace DllSmClientMan
             catch (Exception e)
             {
                 iResultCode = (int)HTTP_STATUS_CODE.HTTP_SERVER_CONN_FAIL;
-                LogManager.OutputDebugString("[V2 EXCEPTION] PATCH PUT(" + strURL + ") " + e.Message + "\n" + e.StackTrace);
+                LogManager.OutputDebugString("[V2 EXCEPTION] PATCH URL(" + strURL + ") " + e.Message + "\n" + e.StackTrace);
             }
             finally
             {
-                if (response != null)
-                {
-                    HttpStatusCode resCode = response.StatusCode;
-                }
                 if (responseStream != null)
                     responseStream.Close();
             }
@@ -503,14 +487,10 @@ namespace DllSmClientMan
             catch (Exception e)
             {
                 iResultCode = (int)HTTP_STATUS_CODE.HTTP_SERVER_CONN_FAIL;
-                LogManager.OutputDebugString("[V2 EXCEPTION] PUT PUT(" + strURL + ") " + e.Message + "\n" + e.StackTrace);
+                LogManager.OutputDebugString("[V2 EXCEPTION] PUT URL(" + strURL + ") " + e.Message + "\n" + e.StackTrace);
             }
             finally
             {
-                if (response != null)
-                {
-                    HttpStatusCode resCode = response.StatusCode;
-                }
                 if (responseStream != null)
                     responseStream.Close();
             }
@@ -587,10 +567,6 @@ namespace DllSmClientMan
             }
             finally
             {
-                if (response != null)
-                {
-                    HttpStatusCode resCode = response.StatusCode;
-                }
                 if (responseStream != null)
                     responseStream.Close();
             }
@@ -769,7 +745,6 @@ namespace DllSmClientMan
 
         private void ResponseCallback(IAsyncResult asynchronousResult)
         {
-            bool bResend = true;
             HttpWebRequest webRequest = null;
             unsafe
             {
@@ -789,7 +764,7 @@ namespace DllSmClientMan
                 }
                 catch (WebException ex)
                 {
-                    if (ex.Response != null && ((HttpWebResponse)ex.Response).StatusCode == HttpStatusCode.Unauthorized && state.resend == bResend)
+                    if (ex.Response != null && ((HttpWebResponse)ex.Response).StatusCode == HttpStatusCode.Unauthorized && state.resend)
                     {
                         Monitor.Enter(authorityFailEventList);
 
@@ -847,17 +822,14 @@ namespace DllSmClientMan
                         if (httpResponse.StatusCode != HttpStatusCode.Unauthorized &&
                             httpResponse.StatusCode != (HttpStatusCode)601)
                         {
-                            int nFailCnt = m_nHeartBeatFailCnt + 1;
-                            m_nHeartBeatFailCnt = nFailCnt;
-
-                            if (nFailCnt > 5)
+                            if (++m_nHeartBeatFailCnt > 5)
                             {
                                 LogManager.OutputDebugString(1, this, string.Format("[ERROR] WebServiceManager::ResponseCallback_Heartbeat : MGMT Resource Send Heartbeat count is 5 times - it will start ConnectMGMTThread"));
 
-                                var smm = m_SmClientMan;
-                                if (smm != null)
+                                var smClientMan = m_SmClientMan;
+                                if (smClientMan != null)
                                 {
-                                    smm.NotifyMGMTDisconnect(1);
+                                    smClientMan.NotifyMGMTDisconnect(1);
                                 }
                                 else
                                 {
@@ -867,10 +839,10 @@ namespace DllSmClientMan
                         }
                         else
                         {
-                            var smm = m_SmClientMan;
-                            if (smm != null)
+                            var smClientMan = m_SmClientMan;
+                            if (smClientMan != null)
                             {
-                                smm.NotifyMGMTDisconnect(1);
+                                smClientMan.NotifyMGMTDisconnect(1);
                             }
                             else
                             {
@@ -921,19 +893,18 @@ namespace DllSmClientMan
                 {
                     req.Abort();
 
-                    int nFailCnt = m_nHeartBeatFailCnt + 1;
-                    m_nHeartBeatFailCnt = nFailCnt;
+                    m_nHeartBeatFailCnt++;
 
-                    LogManager.OutputDebugString(1, this, string.Format("[ERROR] WebServiceManager::TimeoutCallback_Heartbeat : Timeout / Count : {0}", nFailCnt));
+                    LogManager.OutputDebugString(1, this, string.Format("[ERROR] WebServiceManager::TimeoutCallback_Heartbeat : Timeout / Count : {0}", m_nHeartBeatFailCnt));
 
                     if (m_nHeartBeatFailCnt > 5)
                     {
                         LogManager.OutputDebugString(1, this, string.Format("[ERROR] WebServiceManager::TimeoutCallback_Heartbeat : MGMT Resource Send Heartbeat count is 5 times - it will start ConnectMGMTThread"));
 
-                        var smm = m_SmClientMan;
-                        if (smm != null)
+                        var smClientMan = m_SmClientMan;
+                        if (smClientMan != null)
                         {
-                            smm.NotifyMGMTDisconnect(1);
+                            smClientMan.NotifyMGMTDisconnect(1);
                         }
                         else
                         {
@@ -972,14 +943,13 @@ namespace DllSmClientMan
 
         public int ServiceLogOutRequest()
         {
-            bool bUseSSL = true;
             uint iHttpPort;
-            if (m_bUseSSL == bUseSSL)
+            if (m_bUseSSL)
                 iHttpPort = m_nSSLPort;
             else
                 iHttpPort = m_nPort;
 
-            string strURL = m_strHttp + m_strAddress + ":" + (int)iHttpPort + "/V1/Session";
+            string strURL = m_strHttp + m_strAddress + ":" + iHttpPort + "/V1/Session";
 
             m_strOID = "";
 
@@ -997,13 +967,12 @@ namespace DllSmClientMan
 
         public int DownloadSSLCertificationFile(string path)
         {
-            bool bUseSSL = true;
             uint iHttpPort;
-            if (m_bUseSSL == bUseSSL)
+            if (m_bUseSSL)
                 iHttpPort = m_nSSLPort;
             else
                 iHttpPort = m_nPort;
-            string strURL = m_strHttp + m_strAddress + ":" + (int)iHttpPort + "/V1/Domain/certificate";
+            string strURL = m_strHttp + m_strAddress + ":" + iHttpPort + "/V1/Domain/certificate";
 
             if (File.Exists(path) == true)
             {
@@ -1024,13 +993,12 @@ namespace DllSmClientMan
 
         public int DownloadTalkFile(uint nIndex, string uniqueFileName)
         {
-            bool bUseSSL = true;
             uint iHttpPort;
-            if (m_bUseSSL == bUseSSL)
+            if (m_bUseSSL)
                 iHttpPort = m_nSSLPort;
             else
                 iHttpPort = m_nPort;
-            string strURL = m_strHttp + m_strAddress + ":" + (int)iHttpPort + "/v1/system/filedownload/" + nIndex;
+            string strURL = m_strHttp + m_strAddress + ":" + iHttpPort + "/v1/system/filedownload/" + nIndex;
             uniqueFileName = Path.Combine("Talk", uniqueFileName);
             if (File.Exists(uniqueFileName) == true)
             {
@@ -1051,11 +1019,10 @@ namespace DllSmClientMan
 
         public int DeleteComponent(CommonLib.Channels.BaseComponent component)
         {
-            bool bUseSSL = true;
             if (component.Uuid != Guid.Empty)
             {
                 uint iHttpPort;
-                if (m_bUseSSL == bUseSSL)
+                if (m_bUseSSL)
                     iHttpPort = m_nSSLPort;
                 else
                     iHttpPort = m_nPort;
@@ -1064,14 +1031,12 @@ namespace DllSmClientMan
                 if (component.ChannelType == CommonLib.Channels.CHANNEL_TYPE.Server)
                 {
                     //프로토콜 서버 삭제
-                    Guid serverUuid = component.Uuid;
-                    strURL = m_strHttp + m_strAddress + ":" + (int)iHttpPort + "/v3/servers/" + serverUuid.ToString();
+                    strURL = m_strHttp + m_strAddress + ":" + iHttpPort + "/v3/servers/" + component.Uuid.ToString();
                 }
                 else
                 {
                     //프로토콜 객체 삭제
-                    Guid compUuid = component.Uuid;
-                    strURL = m_strHttp + m_strAddress + ":" + (int)iHttpPort + "/v3/components/" + compUuid.ToString();
+                    strURL = m_strHttp + m_strAddress + ":" + iHttpPort + "/v3/components/" + component.Uuid.ToString();
                 }
                 HTTP_STATUS_CODE httpRes = DELETE(strURL);
                 if (httpRes != HTTP_STATUS_CODE.HTTP_OK)
