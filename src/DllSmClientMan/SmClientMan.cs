@@ -264,14 +264,14 @@ namespace DllSmClientMan
             StwManager stwManager = m_StwManager;
             if (stwManager != null)
             {
-                ((IDisposable)stwManager).Dispose();
+                stwManager.Dispose();
             }
             m_StwManager = null;
 
             WebServiceManager webSrvManager = m_WebSrvManager;
             if (webSrvManager != null)
             {
-                ((IDisposable)webSrvManager).Dispose();
+                webSrvManager.Dispose();
             }
             m_WebSrvManager = null;
 
@@ -337,14 +337,14 @@ namespace DllSmClientMan
             StwManager stwManager = m_StwManager;
             if (stwManager != null)
             {
-                ((IDisposable)stwManager).Dispose();
+                stwManager.Dispose();
             }
             m_StwManager = null;
 
             WebServiceManager webSrvManager = m_WebSrvManager;
             if (webSrvManager != null)
             {
-                ((IDisposable)webSrvManager).Dispose();
+                webSrvManager.Dispose();
             }
             m_WebSrvManager = null;
 
@@ -352,11 +352,7 @@ namespace DllSmClientMan
             if (ddnsManager != null)
             {
                 ddnsManager.StopService();
-                IDisposable disposable = m_DdnsManager;
-                if (disposable != null)
-                {
-                    disposable.Dispose();
-                }
+                ddnsManager.Dispose();
             }
             m_DdnsManager = null;
         }
@@ -446,15 +442,13 @@ namespace DllSmClientMan
                 foreach (MappingListUpdate mappingList in relocation.Mapping)
                 {
                     Guid MappingID = Guid.Parse(mappingList.MappingID);
-                    Guid targetParentID = Guid.Parse(relocation.TargetID);
                     CHANNEL_TYPE channelType = (CHANNEL_TYPE)mappingList.MappingType;
-                    LogManager.OutputDebugString(1, this, string.Format("Component Relocated - ADD Component : UUID({0} ParentUuid({1}) ChannelType({2})", MappingID, targetParentID, channelType));
+                    LogManager.OutputDebugString(1, this, string.Format("Component Relocated - ADD Component : UUID({0} ParentUuid({1}) ChannelType({2})", MappingID, targetID, channelType));
 
                     List<BaseObj> lstObject = new List<BaseObj>();
-                    BaseComponent pComp = m_WebSrvManager.GetComponent(MappingID, channelType, targetParentID);
+                    BaseComponent pComp = m_WebSrvManager.GetComponent(MappingID, channelType, targetID);
                     lstObject.Add(pComp);
-                    Guid uid = pComp.Uuid;
-                    Dictionary<BaseChannel, List<BaseEntity>> dicChannel = this.m_WebSrvManager.GetChannels(uid);
+                    Dictionary<BaseChannel, List<BaseEntity>> dicChannel = this.m_WebSrvManager.GetChannels(pComp.Uuid);
                     if (dicChannel != null)
                     {
                         foreach (KeyValuePair<BaseChannel, List<BaseEntity>> pair in dicChannel)
@@ -546,7 +540,6 @@ namespace DllSmClientMan
 
         protected int Req_DeleteObject(ref RequestObj ReqObj)
         {
-            BaseObj baseObj;
             BaseComponent baseComponent = null;
             List<BaseEntity> lstEntity = null;
             List<BaseChannel> lstChannel = null;
@@ -554,9 +547,8 @@ namespace DllSmClientMan
             lstChannel = new List<BaseChannel>();
             lstEntity = new List<BaseEntity>();
 
-            foreach (BaseObj baseObj2 in ReqObj.m_lstData)
+            foreach (BaseObj baseObj in ReqObj.m_lstData)
             {
-                baseObj = baseObj2;
                 if (baseObj.DataType == DATA_TYPE.COMPONENT)
 				{
 					baseComponent = (BaseComponent)baseObj;
@@ -660,8 +652,7 @@ namespace DllSmClientMan
                 ptzObj.m_nAction == PTZ_ACTION.INFO)
             {
                 PresetGroupCtrl pPresetGroup;
-                Guid pUid = ptzObj.Uuid;
-                pPresetGroup = this.m_WebSrvManager.GetPresetGroup(pUid);
+                pPresetGroup = this.m_WebSrvManager.GetPresetGroup(ptzObj.Uuid);
                 if (pPresetGroup != null)
                 {
                     ReqObj.m_lstData.Add(pPresetGroup);
@@ -724,7 +715,7 @@ namespace DllSmClientMan
             {
                 if (baseUnitObj.GetType() == typeof(EventActionTable))
                 {
-                    ReqObj.m_lstData.Add((BaseObj)baseUnitObj);
+                    ReqObj.m_lstData.Add(baseUnitObj);
                 }
             }
 
@@ -887,21 +878,18 @@ namespace DllSmClientMan
                 {
                     CheckMgAddress();
 
-                    int nRet = 0;
-                    nRet = m_WebSrvManager.ResourceMonitorSendRequest();
+                    int nRet = m_WebSrvManager.ResourceMonitorSendRequest();
 
 				    if (nRet != 0)
 				    {
-					    if (nRet == 1095)
+					    if (nRet == (int)RES_CODE.SESSION_IS_NOT_LENGTH)
 					    {
 						    LogManager.OutputDebugString(1, this, string.Format("[ERROR] MGMT Resource Send Unauthorized it will start ConnectMGMTThread"));
 						    NotifyMGMTDisconnect(1);
 					    }
 					    else
 					    {
-						    int nHeartBeatFailCnt = this.m_nHeartBeatFailCnt + 1;
-						    this.m_nHeartBeatFailCnt = nHeartBeatFailCnt;
-						    if (nHeartBeatFailCnt > 5)
+						    if (++this.m_nHeartBeatFailCnt > 5)
 						    {
 							    LogManager.OutputDebugString(1, this, string.Format("[ERROR] MGMT Resource Send Heartbeat count is 5 times - it will start ConnectMGMTThread"));
 							    this.NotifyMGMTDisconnect(1);
