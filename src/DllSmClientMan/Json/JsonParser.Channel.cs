@@ -19,10 +19,9 @@ namespace DllSmClientMan
         //
         public Dictionary<BaseChannel, List<BaseEntity>> ConvertChannels(string json, BaseUnit parentUnit)
         {
-            bool			bStringEmpty	= true;
             Dictionary<BaseChannel, List<BaseEntity>>	dicChannel	= null;
 
-            if(String.IsNullOrEmpty(json) == bStringEmpty)
+            if(String.IsNullOrEmpty(json))
             {
                 return dicChannel;
             }
@@ -60,7 +59,7 @@ namespace DllSmClientMan
                 channel.NetInfo = ConvertNetworkInformation(smChannel.networkInfo);
                 channel.m_lstProfile = ConvertProfileList(smChannel.profile) ?? channel.m_lstProfile;
 
-                if(String.IsNullOrEmpty(smChannel.oid) != bStringEmpty)
+                if(!String.IsNullOrEmpty(smChannel.oid))
                 {
                     channel.m_lstTempParam.Add(TEMP_PARAM_KEY.OID, smChannel.oid);
                 }

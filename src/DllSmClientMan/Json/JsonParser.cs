@@ -68,8 +68,7 @@ namespace DllSmClientMan
             }
             
             // Set Uuid
-            Guid	tempUuid = Guid.Parse(minimum.guid);
-            component.Uuid = tempUuid;
+            component.Uuid = Guid.Parse(minimum.guid);
 
             // Set CreateTime
             component.CreateTime = (long)minimum.createTime;
@@ -117,12 +116,10 @@ namespace DllSmClientMan
                     // Uuid matched
                     //
                     // Set parent uuid
-                    Guid			tempParentUuid	= parentUnit.Uuid;
-                    channel.ParentUuid = tempParentUuid;
+                    channel.ParentUuid = parentUnit.Uuid;
 
                     // Set channel uuid
-                    Guid			tempChannelUuid = Guid.Parse(smChannelMinimum.guid);
-                    channel.Uuid = tempChannelUuid;
+                    channel.Uuid = Guid.Parse(smChannelMinimum.guid);
 
                     // Set CreateTime
                     channel.CreateTime = (long)smChannelMinimum.createTime;
@@ -136,9 +133,7 @@ namespace DllSmClientMan
                         {
                             foreach(VideoProfileInfo iterVideoProfileInfo in lstVideoProfileInfo)
                             {
-                                Guid				tempCamUuid		= channel.Uuid;
-
-                                iterVideoProfileInfo.m_nCamUuid		= tempCamUuid;
+                                iterVideoProfileInfo.m_nCamUuid		= channel.Uuid;
                             }
                         }
                     }
@@ -159,18 +154,15 @@ namespace DllSmClientMan
                             // Uuid matched
                             //
                             // Set entity uuid
-                            Guid			tempEntityUuid = Guid.Parse(smChannelEntity.guid);
-                            tempEntity.Uuid = tempEntityUuid;
+                            tempEntity.Uuid = Guid.Parse(smChannelEntity.guid);
 
 
                             // Set parent uuid
-                            Guid			channelUuid = channel.Uuid;
-                            tempEntity.ParentUuid = channelUuid;
+                            tempEntity.ParentUuid = channel.Uuid;
 
 
                             // Set Lut of entity
-                            Guid			tempSetUuid = tempEntity.Uuid;
-                            channel.m_lstEntity.Add(tempSetUuid, tempEntity.Type);
+                            channel.m_lstEntity.Add(tempEntity.Uuid, tempEntity.Type);
                             break;
                         }
                     }
@@ -232,10 +224,9 @@ namespace DllSmClientMan
         //
         public ManagementServer ConvertManagementServer(string json)
         {
-            bool				bStringEmpty	= true;
             ManagementServer	mgmtServer		= null;
 
-            if(String.IsNullOrEmpty(json) == bStringEmpty)
+            if(String.IsNullOrEmpty(json))
             {
                 // test json string empty
                 return mgmtServer;
@@ -255,12 +246,10 @@ namespace DllSmClientMan
 
 
             // Basic infomation
-            Guid			temp		= Guid.Empty;
-            mgmtServer = new ManagementServer(temp, temp);
+            mgmtServer = new ManagementServer(Guid.Empty, Guid.Empty);
 
             // Uuid
-            Guid			tempUuid = Guid.Parse(smMgmtServer.UID);
-            mgmtServer.Uuid = tempUuid;
+            mgmtServer.Uuid = Guid.Parse(smMgmtServer.UID);
 
             // Description
             mgmtServer.Description = smMgmtServer.Description;
@@ -277,8 +266,7 @@ namespace DllSmClientMan
             // NameExt
             mgmtServer.Name2 = smMgmtServer.NameExt;
 
-            bool		bPasswordEx = (smMgmtServer.PasswordChangePeriod > 0) ? true : false;
-            mgmtServer.m_bExpirePassword = bPasswordEx;
+            mgmtServer.m_bExpirePassword = smMgmtServer.PasswordChangePeriod > 0;
 
             // SM OID
             mgmtServer.m_lstTempParam.Add(TEMP_PARAM_KEY.OID, smMgmtServer.SystemManagerOID);
@@ -298,59 +286,57 @@ namespace DllSmClientMan
         public BaseComponent ConvertComponent(string json, BaseUnit	parentUnit)
         {
             // deserialize
-            SmComponent smChannel = JsonConvert.DeserializeObject<SmComponent>(json, m_JsonSerializerSettings);
+            SmComponent smComponent = JsonConvert.DeserializeObject<SmComponent>(json, m_JsonSerializerSettings);
 
             //
             BaseComponent	component = null;
-            if(smChannel != null )
+            if(smComponent != null )
             {
-                switch(smChannel.type)
+                switch(smComponent.type)
                 {
                     case (ulong)CHANNEL_TYPE.MEDIA_GATEWAY:
                         {
-                            component						= new MediaGateway(Guid.Parse(smChannel.guid), Guid.Empty);
-                            ((MediaGateway)component).m_nMaxCpuUsage = (int)smChannel.transcoderMaxCpuUsage;
-                            ((MediaGateway)component).m_nMaxMemoryUsage = (int)smChannel.transcoderMaxMemoryUsage;
-                            ((MediaGateway)component).m_bUseTranscoder = smChannel.transcoderEnable;
-                            ((MediaGateway)component).m_bTranscoderLicense = smChannel.transcoderLicense;
+                            component						= new MediaGateway(Guid.Parse(smComponent.guid), Guid.Empty);
+                            ((MediaGateway)component).m_nMaxCpuUsage = (int)smComponent.transcoderMaxCpuUsage;
+                            ((MediaGateway)component).m_nMaxMemoryUsage = (int)smComponent.transcoderMaxMemoryUsage;
+                            ((MediaGateway)component).m_bUseTranscoder = smComponent.transcoderEnable;
+                            ((MediaGateway)component).m_bTranscoderLicense = smComponent.transcoderLicense;
                             break;
                         }
                     case (ulong)CHANNEL_TYPE.RECORDER:
                         {
-                            component = new Recorder(Guid.Parse(smChannel.guid), Guid.Empty, (RECORDER_TYPE)smChannel.recorderType);
-                            ((Recorder)component).Configurable = smChannel.configurable;
-                            ((Recorder)component).UserAuthorityKey = smChannel.userAuthorityKey;
+                            component = new Recorder(Guid.Parse(smComponent.guid), Guid.Empty, (RECORDER_TYPE)smComponent.recorderType);
+                            ((Recorder)component).Configurable = smComponent.configurable;
+                            ((Recorder)component).UserAuthorityKey = smComponent.userAuthorityKey;
 
                             break;
                         }
                     default:
-                        component			= new BaseComponent(Guid.Parse(smChannel.guid), Guid.Empty, (CHANNEL_TYPE)smChannel.type);
+                        component			= new BaseComponent(Guid.Parse(smComponent.guid), Guid.Empty, (CHANNEL_TYPE)smComponent.type);
                         break;
 
                 }
 
-                component.Capability = (ENTITY_CAPABILITY)smChannel.capability;
-                component.Description = smChannel.description;
-                component.Disable = smChannel.disable;
-                component.Extension = smChannel.extension;
+                component.Capability = (ENTITY_CAPABILITY)smComponent.capability;
+                component.Description = smComponent.description;
+                component.Disable = smComponent.disable;
+                component.Extension = smComponent.extension;
                 
                 // Uuid
-                Guid		tempUuid = Guid.Parse(smChannel.guid);
-                component.Uuid = tempUuid;
+                component.Uuid = Guid.Parse(smComponent.guid);
 
                 // Parent Uuid
-                Guid		tempParentUuid = parentUnit.Uuid;
-                component.ParentUuid = tempParentUuid;
+                component.ParentUuid = parentUnit.Uuid;
 
-                component.Name = smChannel.name;
+                component.Name = smComponent.name;
                 
-                component.Name2 = smChannel.name2;
-                component.NetInfo = ConvertNetworkInformation(smChannel.networkInfo);
+                component.Name2 = smComponent.name2;
+                component.NetInfo = ConvertNetworkInformation(smComponent.networkInfo);
 
-                component.m_lstTempParam.Add(TEMP_PARAM_KEY.OID, smChannel.oid);
+                component.m_lstTempParam.Add(TEMP_PARAM_KEY.OID, smComponent.oid);
 
-                component.Order = smChannel.ordering;
-                component.PeerAddress = smChannel.peerAddress;
+                component.Order = smComponent.ordering;
+                component.PeerAddress = smComponent.peerAddress;
 
                 // Set SM OID on TempParam
                 if(parentUnit.m_lstTempParam.ContainsKey(TEMP_PARAM_KEY.OID) == true)
@@ -359,10 +345,10 @@ namespace DllSmClientMan
                 }
 
 
-                component.m_TimeZone = ConvertTimeZone(smChannel.timeZone);
+                component.m_TimeZone = ConvertTimeZone(smComponent.timeZone);
 
-                component.ChannelType = (CHANNEL_TYPE)smChannel.type;
-                component.CreateTime = (long)smChannel.createTime;
+                component.ChannelType = (CHANNEL_TYPE)smComponent.type;
+                component.CreateTime = (long)smComponent.createTime;
             }
             
 
@@ -377,10 +363,9 @@ namespace DllSmClientMan
         //
         public List<Guid> ConvertComponentList(string json, CHANNEL_TYPE nType)
         {
-            bool			bStringEmpty			= true;
             List<Guid>		lstComponentUuid		= null;
                     
-            if(String.IsNullOrEmpty(json) == bStringEmpty)
+            if(String.IsNullOrEmpty(json))
             {
                 // test json string empty
                 return lstComponentUuid;
@@ -412,9 +397,7 @@ namespace DllSmClientMan
 
 
                 // Uuid
-                Guid			tempUuid = Guid.Parse(smComponent.guid);
-
-                lstComponentUuid.Add(tempUuid);
+                lstComponentUuid.Add(Guid.Parse(smComponent.guid));
             }
 
 
@@ -427,7 +410,6 @@ namespace DllSmClientMan
         //
         public Dictionary<uint, List<Guid>> ConvertEventFilter(string json)
         {
-            bool			bStringEmpty    = true;
             List<Guid>		lstTempUuid		= null;
             Dictionary<uint, List<Guid>>	lstEventTypeAndSource	= new Dictionary<uint,List<Guid>>();
 
@@ -444,7 +426,7 @@ namespace DllSmClientMan
                         lstTempUuid = new List<Guid>();
                         Guid	tempSourceGuid = new Guid();
 
-                        if(Guid.TryParse(smEvent.Source, out tempSourceGuid) == bStringEmpty)
+                        if(Guid.TryParse(smEvent.Source, out tempSourceGuid))
                         {
                             lstTempUuid.Add(tempSourceGuid);
                         }
@@ -456,7 +438,7 @@ namespace DllSmClientMan
                         // key already exists
                         Guid	tempSourceGuid = new Guid();
 
-                        if(Guid.TryParse(smEvent.Source, out tempSourceGuid) == bStringEmpty)
+                        if(Guid.TryParse(smEvent.Source, out tempSourceGuid))
                         {
                             lstTempUuid.Add(tempSourceGuid);
                         }
@@ -476,7 +458,6 @@ namespace DllSmClientMan
         //
         public Guid ConvertComponentRegisterResult(string json)
         {
-            bool            bStringEmpty            = true;
             Guid			ret						= Guid.Empty;
 
             // deserialize
@@ -485,7 +466,7 @@ namespace DllSmClientMan
             //
             if(smComponentRegisterResult != null)
             {
-                if(String.IsNullOrEmpty(smComponentRegisterResult.UID) != bStringEmpty)
+                if(!String.IsNullOrEmpty(smComponentRegisterResult.UID))
                 {
                     Guid.TryParse(smComponentRegisterResult.UID, out ret);
                 }
@@ -500,11 +481,10 @@ namespace DllSmClientMan
         //
         public List<ScheduleInfo>	ConvertSchedule(string json)
         {
-            bool				bStringEmpty	= true;
             List<ScheduleInfo>	scheduleInfos	= null;
             ScheduleInfo		scheduleInfo;
 
-            if(String.IsNullOrEmpty(json) == bStringEmpty)
+            if(String.IsNullOrEmpty(json))
             {
                 // test json string empty
                 return scheduleInfos;
@@ -530,7 +510,7 @@ namespace DllSmClientMan
 
                 // Uuid
                 Guid		tempUuid;
-                if(String.IsNullOrEmpty(smScheduleList.HolidaySchedule.UID) != bStringEmpty)
+                if(!String.IsNullOrEmpty(smScheduleList.HolidaySchedule.UID))
                 {
                     tempUuid = Guid.Parse(smScheduleList.HolidaySchedule.UID);
                 }
@@ -542,7 +522,7 @@ namespace DllSmClientMan
 
                 // Parent Uuid
                 Guid		tempParentUuid;
-                if(String.IsNullOrEmpty(smScheduleList.HolidaySchedule.ParentUID) != bStringEmpty)
+                if(!String.IsNullOrEmpty(smScheduleList.HolidaySchedule.ParentUID))
                 {
                     tempParentUuid = Guid.Parse(smScheduleList.HolidaySchedule.ParentUID);
                 }
@@ -581,7 +561,7 @@ namespace DllSmClientMan
 
                     // Uuid
                     Guid			tempUuid;
-                    if(String.IsNullOrEmpty(smSchedule.UID) != bStringEmpty)
+                    if(!String.IsNullOrEmpty(smSchedule.UID))
                     {
                         tempUuid = Guid.Parse(smSchedule.UID);
                     }
@@ -593,7 +573,7 @@ namespace DllSmClientMan
 
                     // Parent Uuid
                     Guid			tempParentUuid;
-                    if(String.IsNullOrEmpty(smSchedule.ParentUID) != bStringEmpty)
+                    if(!String.IsNullOrEmpty(smSchedule.ParentUID))
                     {
                         tempParentUuid = Guid.Parse(smSchedule.ParentUID);
                     }
@@ -633,12 +613,11 @@ namespace DllSmClientMan
         //-------------------------------------
         // Convert login session
         //
-        public string ConverLoginSession(string json)
+        public string ConvertLoginSession(string json)
         {
-            bool		bStringEmpty    = true;
             string		sessionId		= null;
 
-            if(String.IsNullOrEmpty(json) == bStringEmpty)
+            if(String.IsNullOrEmpty(json))
             {
                 // test json string empty
                 return sessionId;
@@ -661,11 +640,10 @@ namespace DllSmClientMan
         //
         public List<TalkFileInfo> ConvertTalkFileInfoList(string json)
         {
-            bool				bStringEmpty    = true;
             List<TalkFileInfo>	talkFiles		= null;
             TalkFileInfo		talkFileInfo;
 
-            if(String.IsNullOrEmpty(json) == bStringEmpty)
+            if(String.IsNullOrEmpty(json))
             {
                 return talkFiles;
             }
@@ -699,12 +677,11 @@ namespace DllSmClientMan
         //
         public License ConvertLicenseInfo(string json)
         {
-            bool				bStringEmpty		= true;
             License				license				= null;
             License.KeyInfo		keyInfElem;
 
 
-            if(String.IsNullOrEmpty(json) == bStringEmpty)
+            if(String.IsNullOrEmpty(json))
             {
                 return license;
             }
@@ -728,7 +705,7 @@ namespace DllSmClientMan
                 {
                     // Uuid
                     Guid	tempUuid;
-                    if(String.IsNullOrEmpty(iterSmLicenseKey.UID) != bStringEmpty)
+                    if(!String.IsNullOrEmpty(iterSmLicenseKey.UID))
                     {
                         tempUuid = Guid.Parse(iterSmLicenseKey.UID);
                     }
@@ -742,8 +719,7 @@ namespace DllSmClientMan
                     keyInfElem = new License.KeyInfo();
 
                     // Activation
-                    bool	bActivate = (iterSmLicenseKey.Activate == 1) ? true : false;
-                    keyInfElem.bActivation = bActivate;
+                    keyInfElem.bActivation = iterSmLicenseKey.Activate == 1;
 
                     // LicenId
                     keyInfElem.strLicenseID = iterSmLicenseKey.LicenseID;
@@ -769,21 +745,20 @@ namespace DllSmClientMan
         //
         BaseEntity	ConvertChannelEntity(SmChannelEntity smEntity, BaseUnit parentUnit)
         {
-            bool			bStringEmpty = true;
             BaseEntity		entity			= null;
 
             if(smEntity != null)
             {
                 ENTITY_TYPE		nEntityType = (ENTITY_TYPE)smEntity.type;
 
-                Guid			temp;
-                if(String.IsNullOrEmpty(smEntity.guid) ==bStringEmpty)
+                Guid			entityUuid;
+                if(String.IsNullOrEmpty(smEntity.guid))
                 {
-                    temp = Guid.Empty;
+                    entityUuid = Guid.Empty;
                 }
                 else
                 {
-                    temp = Guid.Parse(smEntity.guid);
+                    entityUuid = Guid.Parse(smEntity.guid);
                 }
 
 
@@ -792,7 +767,7 @@ namespace DllSmClientMan
                     // LiveStreamEntity		
                     case ENTITY_TYPE.LIVE_STREAM:
                         {
-                            entity = new LiveVideoEntity(temp);
+                            entity = new LiveVideoEntity(entityUuid);
                             ((LiveVideoEntity)entity).m_nVideoCodecCap = (CODEC_TYPE)smEntity.videoCodecCap;
                             ((LiveVideoEntity)entity).m_nAudioCodecCap = (CODEC_TYPE)smEntity.audioCodecCap;
                             break;
@@ -800,7 +775,7 @@ namespace DllSmClientMan
                     // PlaybackVideoEntity
                     case ENTITY_TYPE.PLAYBACK:
                         {
-                            entity = new PlaybackVideoEntity(temp);
+                            entity = new PlaybackVideoEntity(entityUuid);
                             ((PlaybackVideoEntity)entity).m_nVideoCodecCap = (CODEC_TYPE)smEntity.videoCodecCap;
                             ((PlaybackVideoEntity)entity).m_nAudioCodecCap = (CODEC_TYPE)smEntity.audioCodecCap;
                             ((PlaybackVideoEntity)entity).m_nPlayCap = (PLAYBACK_CAP)smEntity.playCap;
@@ -811,7 +786,7 @@ namespace DllSmClientMan
                     // TalkEntity
                     case ENTITY_TYPE.TALK:
                         {
-                            entity = new TalkEntity(temp);
+                            entity = new TalkEntity(entityUuid);
                             ((TalkEntity)entity).m_nCodec = (CODEC_TYPE)smEntity.codec;
                             ((TalkEntity)entity).m_nSampleRate = (int)smEntity.sampleRate;
                             ((TalkEntity)entity).m_nBitsPerSample = (short)smEntity.bitsPerSample;
@@ -831,7 +806,7 @@ namespace DllSmClientMan
                     entity.Capability = (ENTITY_CAPABILITY)smEntity.capability;
 
                     // oid
-                    if(String.IsNullOrEmpty(smEntity.oid) != bStringEmpty)
+                    if(!String.IsNullOrEmpty(smEntity.oid))
                     {
                         entity.m_lstTempParam.Add(TEMP_PARAM_KEY.OID, smEntity.oid);
                     }
@@ -894,7 +869,6 @@ namespace DllSmClientMan
         //
         NetworkInfo ConvertNetworkInformation(SmNetworkInformation smNetInfo)
         {
-            bool			bStringEmpty = true;
             NetworkInfo		networkInfo = null;
 
             if(smNetInfo != null)
@@ -903,23 +877,23 @@ namespace DllSmClientMan
              
 
                 // Address
-                if(String.IsNullOrEmpty(smNetInfo.addressList.http) != bStringEmpty)
+                if(!String.IsNullOrEmpty(smNetInfo.addressList.http))
                 {
                     networkInfo.SetAddress(ADDRESS_TYPE.HTTP, smNetInfo.addressList.http);
                 }
-                if(String.IsNullOrEmpty(smNetInfo.addressList.https) != bStringEmpty)
+                if(!String.IsNullOrEmpty(smNetInfo.addressList.https))
                 {
                     networkInfo.SetAddress(ADDRESS_TYPE.HTTPS, smNetInfo.addressList.https);
                 }
-                if(String.IsNullOrEmpty(smNetInfo.addressList.tcp) != bStringEmpty)
+                if(!String.IsNullOrEmpty(smNetInfo.addressList.tcp))
                 {
                     networkInfo.SetAddress(ADDRESS_TYPE.TCP, smNetInfo.addressList.tcp);
                 }
-                if(String.IsNullOrEmpty(smNetInfo.addressList.rtsp) != bStringEmpty)
+                if(!String.IsNullOrEmpty(smNetInfo.addressList.rtsp))
                 {
                     networkInfo.SetAddress(ADDRESS_TYPE.RTSP, smNetInfo.addressList.rtsp);
                 }
-                if(String.IsNullOrEmpty(smNetInfo.addressList.wan) != bStringEmpty)
+                if(!String.IsNullOrEmpty(smNetInfo.addressList.wan))
                 {
                     networkInfo.SetAddress(ADDRESS_TYPE.WAN, smNetInfo.addressList.wan);
                 }
@@ -989,7 +963,6 @@ namespace DllSmClientMan
         //
         TimeZoneInfo2	ConvertTimeZone(SmTimeZone smTimeZone)
         {
-            bool			bStringEmpty = true;
             TimeZoneInfo2	timeZone = null;
 
             if(smTimeZone != null)
@@ -1007,7 +980,7 @@ namespace DllSmClientMan
                 DateTime		currDateTime = DateTime.Now;
 
                 // Dst start time
-                if(String.IsNullOrEmpty(smTimeZone.startDst) != bStringEmpty)
+                if(!String.IsNullOrEmpty(smTimeZone.startDst))
                 {
                     daylightDateFromJson = new TimeZoneInfo2.SYSTEMTIME();
                     daylightDateFromJson.wYear = (ushort)currDateTime.Year;
@@ -1025,7 +998,7 @@ namespace DllSmClientMan
                 }
 
                 // Dst end time
-                if(String.IsNullOrEmpty(smTimeZone.endDst) != bStringEmpty)
+                if(!String.IsNullOrEmpty(smTimeZone.endDst))
                 {
                     standardDateFromJson = new TimeZoneInfo2.SYSTEMTIME();
                     standardDateFromJson.wYear = (ushort)currDateTime.Year;

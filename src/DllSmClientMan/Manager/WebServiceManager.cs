@@ -329,7 +329,7 @@ namespace DllSmClientMan
 
             if (result == HTTP_STATUS_CODE.HTTP_OK)
             {
-                m_strSessionID = m_JsonParser.ConverLoginSession(*strResBuffer);
+                m_strSessionID = m_JsonParser.ConvertLoginSession(*strResBuffer);
             }
 
             return result;
