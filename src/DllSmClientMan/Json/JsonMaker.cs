@@ -106,7 +106,7 @@ namespace DllSmClientMan
         public string ConvertChannelEntityList(List<BaseEntity> entity)
         {
             List<SmChannelEntity> listEntities;
-            SmChannelEntity smEnitry;
+            SmChannelEntity smEntity;
             string strJson = null;
 
             if (entity != null)
@@ -115,8 +115,8 @@ namespace DllSmClientMan
 
                 foreach (BaseEntity item in entity)
                 {
-                    smEnitry = ConvertSmChannelEntity(item);                    
-                    listEntities.Add(smEnitry);
+                    smEntity = ConvertSmChannelEntity(item);                    
+                    listEntities.Add(smEntity);
                 }
 
                 if(listEntities.Count > 0)
@@ -214,7 +214,6 @@ namespace DllSmClientMan
             SmLicenseKeyInfo smLicenseInfo;
             SmLicenseKeyInfoList smLicenseInfoList;
             string strJson = null;
-            int activate = 0;
 
             if (license != null && license.lstKeyInfo != null)
             {
@@ -223,8 +222,7 @@ namespace DllSmClientMan
                 foreach (var item in license.lstKeyInfo)
                 {
                     smLicenseInfo = new SmLicenseKeyInfo();
-                    activate = item.bActivation == true ? 1 : 0;
-                    smLicenseInfo.Activate = activate;
+                    smLicenseInfo.Activate = item.bActivation ? 1 : 0;
                     smLicenseInfo.LicenseID = item.strLicenseID;
                     smLicenseInfo.ProductName = item.strProductName;
                     smLicenseInfo.ServerName = item.strSeverName;
@@ -387,17 +385,9 @@ namespace DllSmClientMan
             string strJson = null;
             SmStatuses smStatuses;
 
-            int nTemp = 0;
-            int nStatus;
             if (info != null)
             {
                 smStatuses = new SmStatuses();
-                foreach (DVRSnmpData dvrinfo in info.m_lstDvrSnmpData)
-                {
-                    nStatus = dvrinfo.m_lstCameraInfo.Count;
-                }
-
-                nTemp = info.m_lstDvrSnmpData.Count;
                 foreach (DVRSnmpData item in info.m_lstDvrSnmpData)
                 {
                     smStatus = new SmStatus();
@@ -486,16 +476,9 @@ namespace DllSmClientMan
             string strJson = null;
             SmStatuses smStatuses;
 
-            int nTemp = 0;
-            int nStatus;
             if (info != null)
             {
                 smStatuses = new SmStatuses();
-                foreach (NVRSnmpData nvrinfo in info.m_lstNvrSnmpData)
-                {
-                    nStatus = nvrinfo.m_lstCameraInfo.Count;
-                }
-                nTemp = info.m_lstNvrSnmpData.Count;
                 foreach (NVRSnmpData item in info.m_lstNvrSnmpData)
                 {
                     smStatus = new SmStatus();
@@ -737,7 +720,7 @@ namespace DllSmClientMan
         {
             SmTimeZone smTimezone = null;
 
-            if (timeZone != (TimeZoneInfo2)null)
+            if (timeZone != null)
             {
                 smTimezone = new SmTimeZone();
 
