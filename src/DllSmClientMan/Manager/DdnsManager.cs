@@ -36,7 +36,6 @@ namespace DllSmClientMan
 
         static public string Base64Encode(string str)
         {
-            byte[] ACSIICode = new byte[str.Length];
             return System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(str));
         }
 
@@ -182,8 +181,7 @@ namespace DllSmClientMan
         {
             Socket socket = null;
             int nRet = 0;
-            byte[] szPath = new byte[256];
-            Exception exc = null;
+            byte[] bBuffer = new byte[256];
             IntPtr pszString;
             string strData;
 
@@ -198,26 +196,24 @@ namespace DllSmClientMan
             obj[5] = m_DDNSInfo.m_nControlPort;
             obj[6] = m_DDNSInfo.m_strMACAddress;
             strData = string.Format("DIRREGISTER BMSP/0.3 \r\nID:{0}\r\nPASSWORD:{1}\r\nIP:{2}\r\nSERIAL:{3}\r\nPUBLICOPEN:YES\r\nNETTYPE:NET\r\nHTTP_PORT:{4}\r\nSTREAM_PORT:{5}\r\nPLATFORM:SSM-MediaGateway\r\nMAC:{6}\r\nDEVNAME:SSM-MediaGateway\r\n\r\n\r\n", obj);
-            LogLib.LogManager.OutputDebugString(1, (object)this, strData.Replace("PASSWORD:" + m_DDNSInfo.m_strPassword + "\r\n", "PASSWORD:****\r\n"));
+            LogLib.LogManager.OutputDebugString(1, this, strData.Replace("PASSWORD:" + m_DDNSInfo.m_strPassword + "\r\n", "PASSWORD:****\r\n"));
 
             try
             {
                 System.Threading.Monitor.Enter(DdnsManager.m_objLock);
                 pszString = Marshal.StringToHGlobalAnsi(strData);
-                IntPtr ptr = pszString;
-                IntPtr source = pszString;
-                szPath = new byte[Math.Max(szPath.Length, Encoding.Default.GetByteCount(strData))];
-                Marshal.Copy(source, szPath, 0, Encoding.Default.GetByteCount(strData));
-                Marshal.FreeHGlobal(source);
+                bBuffer = new byte[Math.Max(bBuffer.Length, Encoding.Default.GetByteCount(strData))];
+                Marshal.Copy(pszString, bBuffer, 0, Encoding.Default.GetByteCount(strData));
+                Marshal.FreeHGlobal(pszString);
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 if (this.m_LocalEP != null)
                     socket.Bind(this.m_LocalEP);
                 socket.Connect(CommonLib.DEF_VALUE.DDNS_URL, 7016);
-                if (socket.Send(szPath, Encoding.Default.GetByteCount(strData), SocketFlags.None) > 0)
+                if (socket.Send(bBuffer, Encoding.Default.GetByteCount(strData), SocketFlags.None) > 0)
                 {
-                    if (socket.Receive(szPath, szPath.Length, SocketFlags.None) > 0)
+                    if (socket.Receive(bBuffer, bBuffer.Length, SocketFlags.None) > 0)
                     {
-                        strData = Encoding.Default.GetString(szPath);
+                        strData = Encoding.Default.GetString(bBuffer);
                         if (strData.Contains("BMSP/0.3 200 OK"))
                         {
                             nRet = 0;
@@ -240,9 +236,8 @@ namespace DllSmClientMan
             }
             catch (System.Exception ex)
             {
-                exc = ex;
-                LogLib.LogManager.OutputDebugString(1, this, "[EXCEPTION] DdnsManager::RegisterIPolisDDNS " + exc.Message);
-                return 513;
+                LogLib.LogManager.OutputDebugString(1, this, "[EXCEPTION] DdnsManager::RegisterIPolisDDNS " + ex.Message);
+                return (int)RES_CODE.SERVER_CONN_ERROR;
             }
             finally
             {
@@ -259,29 +254,26 @@ namespace DllSmClientMan
             Socket socket = null;
             int nLength;
             int nRet;
-            byte[] szPath = new byte[48];
+            byte[] bBuffer = new byte[48];
             nRet = 0;
 
-            Exception exc = null;
             IntPtr pszString;
 
             try
             {
                 System.Threading.Monitor.Enter(DdnsManager.m_objLock);
                 pszString = Marshal.StringToHGlobalAnsi(m_DDNSInfo.m_strHostName);
-                IntPtr ptr = pszString;
-                IntPtr source = pszString;
-                Marshal.Copy(source, szPath, 0, Encoding.Default.GetByteCount(m_DDNSInfo.m_strHostName));
-                Marshal.FreeHGlobal(source);
+                Marshal.Copy(pszString, bBuffer, 0, Encoding.Default.GetByteCount(m_DDNSInfo.m_strHostName));
+                Marshal.FreeHGlobal(pszString);
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 if (this.m_LocalEP != null)
                     socket.Bind(this.m_LocalEP);
                 socket.Connect("websamsung.net", 20003);
 
-                nLength = socket.Send(szPath);
+                nLength = socket.Send(bBuffer);
                 if (nLength == 48)
                 {
-                    nLength = socket.Receive(szPath, 4, SocketFlags.None);
+                    nLength = socket.Receive(bBuffer, 4, SocketFlags.None);
                     if (nLength != 4)
                     {
                         nRet = 1025;
@@ -296,9 +288,8 @@ namespace DllSmClientMan
             }
             catch (System.Exception ex)
             {
-                exc = ex;
-                LogLib.LogManager.OutputDebugString(1, this, "[EXCEPTION] DdnsManager::RegisterSamsungDDNS " + exc.Message);
-                return 513;
+                LogLib.LogManager.OutputDebugString(1, this, "[EXCEPTION] DdnsManager::RegisterSamsungDDNS " + ex.Message);
+                return (int)RES_CODE.SERVER_CONN_ERROR;
             }
             finally
             {
@@ -316,39 +307,33 @@ namespace DllSmClientMan
             string strMessage;
             Socket socket = null;
             int nRet = 0;
-            byte[] szPath = new byte[1024];
+            byte[] bBuffer = new byte[1024];
             int nLength = 0;
-            Exception exc = null;
             IntPtr pszString;
             DDNSInfo ddnsInfo = m_DDNSInfo;
 
-            string ret = string.Format("{0}:{1}", ddnsInfo.m_strID, ddnsInfo.m_strPassword);
-            byte[] toEncodeASCII = new byte[ret.Length];
-            string Temp = (string)Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(ret));
+            string strCredentials = string.Format("{0}:{1}", ddnsInfo.m_strID, ddnsInfo.m_strPassword);
+            string strAuthorization = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(strCredentials));
 
-            nRet = 0;
-            nLength = 0;
-            strMessage = string.Format("GET /nic/update?system=dyndns&hostname={0}&wildcard=NOCHG&mx=NOCHG&backmx=NOCHG&offline=NO HTTP/1.1\r\nHost: {1}\r\nAuthorization: Basic {2}\r\nUser-Agent: myclient/1.0 user@mail.example\r\nConnection: close\r\nPragma: no-cache\r\n\r\n", m_DDNSInfo.m_strHostName, "members.dyndns.org", Temp);
+            strMessage = string.Format("GET /nic/update?system=dyndns&hostname={0}&wildcard=NOCHG&mx=NOCHG&backmx=NOCHG&offline=NO HTTP/1.1\r\nHost: {1}\r\nAuthorization: Basic {2}\r\nUser-Agent: myclient/1.0 user@mail.example\r\nConnection: close\r\nPragma: no-cache\r\n\r\n", m_DDNSInfo.m_strHostName, "members.dyndns.org", strAuthorization);
 
             try
             {
                 System.Threading.Monitor.Enter(DdnsManager.m_objLock);
                 pszString = Marshal.StringToHGlobalAnsi(strMessage);
-                IntPtr ptr = pszString;
-                IntPtr source = pszString;
-                Marshal.Copy(source, szPath, 0, Encoding.Default.GetByteCount(strMessage));
-                Marshal.FreeHGlobal(source);
+                Marshal.Copy(pszString, bBuffer, 0, Encoding.Default.GetByteCount(strMessage));
+                Marshal.FreeHGlobal(pszString);
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 if (this.m_LocalEP != null)
                     socket.Bind(this.m_LocalEP);
                 socket.Connect("members.dyndns.org", 80);
-                nLength = socket.Send(szPath, Encoding.Default.GetByteCount(strMessage), SocketFlags.None);
+                nLength = socket.Send(bBuffer, Encoding.Default.GetByteCount(strMessage), SocketFlags.None);
                 if (nLength > 0)
                 {
-                    nLength = socket.Receive(szPath, szPath.Length, SocketFlags.None);
+                    nLength = socket.Receive(bBuffer, bBuffer.Length, SocketFlags.None);
                     if (nLength > 0)
                     {
-                        strMessage = Encoding.Default.GetString(szPath);
+                        strMessage = Encoding.Default.GetString(bBuffer);
                         if (string.Compare(strMessage, 0, "HTTP/1.1 200 OK", 0, 15) != 0 && string.Compare(strMessage, 0, "HTTP/1.0 200 OK", 0, 15) != 0)
                         {
                             nRet = 516;
@@ -379,9 +364,8 @@ namespace DllSmClientMan
             }
             catch (System.Exception ex)
             {
-                exc = ex;
-                LogLib.LogManager.OutputDebugString(1, this, "[EXCEPTION] DdnsManager::RegisterDynDnsDDNS " + exc.Message);
-                return 513;
+                LogLib.LogManager.OutputDebugString(1, this, "[EXCEPTION] DdnsManager::RegisterDynDnsDDNS " + ex.Message);
+                return (int)RES_CODE.SERVER_CONN_ERROR;
             }
             finally
             {
@@ -400,29 +384,25 @@ namespace DllSmClientMan
             string strMessage;
             Socket socket = null;
             int nRet = 0;
-            byte[] szPath = new byte[1024];
-            Exception exc = null;
+            byte[] bBuffer = new byte[1024];
             IntPtr pszString;
 
-            nRet = 0;
-            strMessage = string.Format("GET /update.php?username={0}&pass={1}&host={2} HTTP/1.1\r\nHost: {3}\r\nUser-Agent: myclient/1.0 user@mail.example\r\nConnection: close\r\nPragma: no-cache\r\n\r\n", (object)m_DDNSInfo.m_strID, (object)m_DDNSInfo.m_strPassword, (object)m_DDNSInfo.m_strHostName, (object)"dynupdate.no-ip.com");
+            strMessage = string.Format("GET /update.php?username={0}&pass={1}&host={2} HTTP/1.1\r\nHost: {3}\r\nUser-Agent: myclient/1.0 user@mail.example\r\nConnection: close\r\nPragma: no-cache\r\n\r\n", m_DDNSInfo.m_strID, m_DDNSInfo.m_strPassword, m_DDNSInfo.m_strHostName, "dynupdate.no-ip.com");
             try
             {
                 System.Threading.Monitor.Enter(DdnsManager.m_objLock);
                 pszString = Marshal.StringToHGlobalAnsi(strMessage);
-                IntPtr ptr = pszString;
-                IntPtr source = pszString;
-                Marshal.Copy(source, szPath, 0, Encoding.Default.GetByteCount(strMessage));
-                Marshal.FreeHGlobal(source);
+                Marshal.Copy(pszString, bBuffer, 0, Encoding.Default.GetByteCount(strMessage));
+                Marshal.FreeHGlobal(pszString);
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 if (this.m_LocalEP != null)
                     socket.Bind(this.m_LocalEP);
                 socket.Connect("dynupdate.no-ip.com", 80);
-                if (socket.Send(szPath, Encoding.Default.GetByteCount(strMessage), SocketFlags.None) > 0)
+                if (socket.Send(bBuffer, Encoding.Default.GetByteCount(strMessage), SocketFlags.None) > 0)
                 {
-                    if (socket.Receive(szPath, szPath.Length, SocketFlags.None) > 0)
+                    if (socket.Receive(bBuffer, bBuffer.Length, SocketFlags.None) > 0)
                     {
-                        strMessage = Encoding.Default.GetString(szPath);
+                        strMessage = Encoding.Default.GetString(bBuffer);
                         if (string.Compare(strMessage, 0, "HTTP/1.1 200 OK", 0, 15) != 0 && string.Compare(strMessage, 0, "HTTP/1.0 200 OK", 0, 15) != 0)
                         {
                             nRet = 516;
@@ -453,9 +433,8 @@ namespace DllSmClientMan
             }
             catch (System.Exception ex)
             {
-                exc = ex;
-                LogLib.LogManager.OutputDebugString(1, this, "[EXCEPTION] DdnsManager::RegisterNoIpDDNS " + exc.Message);
-                return 513;
+                LogLib.LogManager.OutputDebugString(1, this, "[EXCEPTION] DdnsManager::RegisterNoIpDDNS " + ex.Message);
+                return (int)RES_CODE.SERVER_CONN_ERROR;
             }
             finally
             {
@@ -472,34 +451,29 @@ namespace DllSmClientMan
             string strMessage;
             Socket socket = null;
             int nRet = 0;
-            byte[] szPath = new byte[1024];
-            Exception exc = null;
+            byte[] bBuffer = new byte[1024];
             IntPtr pszString;
             DDNSInfo ddnsInfo = m_DDNSInfo;
 
-            string ret = string.Format("{0}:{1}", ddnsInfo.m_strID, ddnsInfo.m_strPassword);
-            byte[] toEncodeASCII = new byte[ret.Length];
-            string Temp = (string)Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(ret));
+            string strCredentials = string.Format("{0}:{1}", ddnsInfo.m_strID, ddnsInfo.m_strPassword);
+            string strAuthorization = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(strCredentials));
 
-            nRet = 0;
-            strMessage = string.Format("GET https://changeip.com/nic/update?hostname={0}&backupMX=  HTTP/1.1\r\nHost: {1}\r\nAuthorization: Basic {2}\r\nUser-Agent: myclient/1.0 user@mail.example\r\nConnection: close\r\nPragma: no-cache\r\n\r\n", m_DDNSInfo.m_strHostName, "www.changeip.com", Temp);
+            strMessage = string.Format("GET https://changeip.com/nic/update?hostname={0}&backupMX=  HTTP/1.1\r\nHost: {1}\r\nAuthorization: Basic {2}\r\nUser-Agent: myclient/1.0 user@mail.example\r\nConnection: close\r\nPragma: no-cache\r\n\r\n", m_DDNSInfo.m_strHostName, "www.changeip.com", strAuthorization);
             try
             {
                 System.Threading.Monitor.Enter(DdnsManager.m_objLock);
                 pszString = Marshal.StringToHGlobalAnsi(strMessage);
-                IntPtr ptr = pszString;
-                IntPtr source = pszString;
-                Marshal.Copy(source, szPath, 0, Encoding.Default.GetByteCount(strMessage));
-                Marshal.FreeHGlobal(source);
+                Marshal.Copy(pszString, bBuffer, 0, Encoding.Default.GetByteCount(strMessage));
+                Marshal.FreeHGlobal(pszString);
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 if (this.m_LocalEP != null)
                     socket.Bind(this.m_LocalEP);
                 socket.Connect("www.changeip.com", 80);
-                if (socket.Send(szPath, Encoding.Default.GetByteCount(strMessage), SocketFlags.None) > 0)
+                if (socket.Send(bBuffer, Encoding.Default.GetByteCount(strMessage), SocketFlags.None) > 0)
                 {
-                    if (socket.Receive(szPath, szPath.Length, SocketFlags.None) > 0)
+                    if (socket.Receive(bBuffer, bBuffer.Length, SocketFlags.None) > 0)
                     {
-                        strMessage = Encoding.Default.GetString(szPath);
+                        strMessage = Encoding.Default.GetString(bBuffer);
                         if (string.Compare(strMessage, 0, "HTTP/1.1 200 Successful Update", 0, 30) != 0 && string.Compare(strMessage, 0, "HTTP/1.0 200 Successful Update", 0, 30) != 0)
                         {
                             if (strMessage.Contains("HTTP/1.1 401 Access Denied"))
@@ -532,9 +506,8 @@ namespace DllSmClientMan
             }
             catch (System.Exception ex)
             {
-                exc = ex;
-                LogLib.LogManager.OutputDebugString(1, this, "[EXCEPTION] DdnsManager::RegisterChangeIpDDNS " + exc.Message);
-                return 513;
+                LogLib.LogManager.OutputDebugString(1, this, "[EXCEPTION] DdnsManager::RegisterChangeIpDDNS " + ex.Message);
+                return (int)RES_CODE.SERVER_CONN_ERROR;
             }
             finally
             {
@@ -550,11 +523,10 @@ namespace DllSmClientMan
         {
             Socket socket = null;
             int nRet = 0;
-            byte[] szPath = new byte[256];
+            byte[] bBuffer = new byte[256];
             IPolisInfo addr = null;
             string strMessage;
 
-            Exception exc = null;
             IntPtr pszString;
 
             if (m_strLocalIP == null)
@@ -563,24 +535,22 @@ namespace DllSmClientMan
             }
 
             DDNSInfo ddnsInfo = m_DDNSInfo;
-            strMessage = string.Format("DIRALIVE BMSP/0.3 \r\nID:{0}\r\nIP:{1}\r\nHTTP_PORT:{2}\r\nPLATFORM:SSM-MediaGateway\r\n\r\n", (object)ddnsInfo.m_strHostName, (object)m_strLocalIP, (object)ddnsInfo.m_nHTTPPort);
-            LogLib.LogManager.OutputDebugString(1, (object)this, strMessage);
+            strMessage = string.Format("DIRALIVE BMSP/0.3 \r\nID:{0}\r\nIP:{1}\r\nHTTP_PORT:{2}\r\nPLATFORM:SSM-MediaGateway\r\n\r\n", ddnsInfo.m_strHostName, m_strLocalIP, ddnsInfo.m_nHTTPPort);
+            LogLib.LogManager.OutputDebugString(1, this, strMessage);
 
             try
             {
                 System.Threading.Monitor.Enter(DdnsManager.m_objLock);
                 pszString = Marshal.StringToHGlobalAnsi(strMessage);
-                IntPtr ptr = pszString;
-                IntPtr source = pszString;
-                Marshal.Copy(source, szPath, 0, Encoding.Default.GetByteCount(strMessage));
-                Marshal.FreeHGlobal(source);
+                Marshal.Copy(pszString, bBuffer, 0, Encoding.Default.GetByteCount(strMessage));
+                Marshal.FreeHGlobal(pszString);
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 if (this.m_LocalEP != null)
                     socket.Bind(this.m_LocalEP);
                 socket.Connect(CommonLib.DEF_VALUE.DDNS_URL, 7016);
-                if (socket.Send(szPath, Encoding.Default.GetByteCount(strMessage), SocketFlags.None) > 0 && socket.Receive(szPath, szPath.Length, SocketFlags.None) > 0)
+                if (socket.Send(bBuffer, Encoding.Default.GetByteCount(strMessage), SocketFlags.None) > 0 && socket.Receive(bBuffer, bBuffer.Length, SocketFlags.None) > 0)
                 {
-                    strMessage = Encoding.Default.GetString(szPath);
+                    strMessage = Encoding.Default.GetString(bBuffer);
                     if (strMessage.Contains("BMSP/0.3 200 OK"))
                     {
                         nRet = 0;
@@ -590,12 +560,10 @@ namespace DllSmClientMan
 
                         if (addr.Address != m_strWANAddress)
                         {
-                            LogLib.LogManager.OutputDebugString(1, (object)this, "DdnsManager::ALiveIPolisDDNS IPolisDDNSIP(" + addr.Address + ")" + " PreviousIP(" + m_strWANAddress + ")");
+                            LogLib.LogManager.OutputDebugString(1, this, "DdnsManager::ALiveIPolisDDNS IPolisDDNSIP(" + addr.Address + ")" + " PreviousIP(" + m_strWANAddress + ")");
 
-                            string WANAddress = addr.Address;
-
-                            m_strWANAddress = WANAddress;
-                            m_SmClientMan.UpdateWanAddress(WANAddress);
+                            m_strWANAddress = addr.Address;
+                            m_SmClientMan.UpdateWanAddress(m_strWANAddress);
                         }
                     }
                     else if (strMessage.Contains("BMSP/0.3 400"))
@@ -616,9 +584,8 @@ namespace DllSmClientMan
             }
             catch (System.Exception ex)
             {
-                exc = ex;
-                LogLib.LogManager.OutputDebugString(1, this, "[EXCEPTION] DdnsManager::ALiveIPolisDDNS " + exc.Message);
-                return 513;
+                LogLib.LogManager.OutputDebugString(1, this, "[EXCEPTION] DdnsManager::ALiveIPolisDDNS " + ex.Message);
+                return (int)RES_CODE.SERVER_CONN_ERROR;
             }
             finally
             {
@@ -663,9 +630,7 @@ namespace DllSmClientMan
             }
             else
             {
-                bool check_value = true;
-
-                if(value.Contains(".") == check_value)
+                if(value.Contains("."))
                 {
                     address = value;
                 }
