@@ -104,7 +104,6 @@ namespace DllSmClientMan
             m_bConnectMGMTThread = false;
         }
 
-        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         protected bool ConnectMGMTThread_LogIn(string strMgAddress)
         {
             m_LogInInfo = new LogInInfo();

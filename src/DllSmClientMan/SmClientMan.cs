@@ -14,14 +14,12 @@ using CommonLib.Channels;
 using CommonLib.Channels.Entities;
 using DataCenterLib;
 using NetworkLib;
-using System.Runtime.InteropServices;
 
 namespace DllSmClientMan
 {
 	public partial class SmClientMan : BaseMan, IDisposable
 	{
-        [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]bool b)
+        protected virtual void Dispose(bool b)
         {
             if (b)
             {
@@ -671,7 +669,7 @@ namespace DllSmClientMan
             return this.OnResponse(ReqObj);
         }
 
-        protected int LogIn([MarshalAs(UnmanagedType.U1)]bool bSaveID, [MarshalAs(UnmanagedType.U1)]bool bAutoLogin)
+        protected int LogIn(bool bSaveID, bool bAutoLogin)
         {
             return 4101;
         }
@@ -725,7 +723,6 @@ namespace DllSmClientMan
             }
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         protected bool ConnectMGMTThread_MgAddressInit(string strMgMac, ref string strMgAddress, ref int nMgPort, ref int nMgHttpPort, ref int nMgRtspPort)
         {
             bool nicState = false;
@@ -792,7 +789,6 @@ namespace DllSmClientMan
             return nicState;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         protected bool ConnectMGMTThread_MakeMg(MediaGateway mediaGateway, string strMGAddress, int nMGPort, int nMGHttpPort, int nMGRtspPort, ref string strIDKey)
         {
             if (mediaGateway.NetInfo == null)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 
 using System.IO;
 using Newtonsoft.Json;
@@ -46,7 +45,6 @@ namespace DllSmClientMan
         //-------------------------------------
         // Match component uuid
         //
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool MatchComponentUuid(string json, ref BaseComponent component)
         {
             bool bResult = false;
@@ -82,7 +80,6 @@ namespace DllSmClientMan
         //-------------------------------------
         // Match channel uuid
         //
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool MatchChannelsUuid(string json, Dictionary<BaseChannel, List<BaseEntity>> lstChannelInfo, BaseUnit parentUnit)
         {
             bool bResult = false;
@@ -180,7 +177,6 @@ namespace DllSmClientMan
         //-------------------------------------
         // Convert component information list
         //
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool ConvertChannelList(string json, ref List<Guid> lstChannelUuid)
         {
             bool bResult = false;
@@ -1029,7 +1025,7 @@ namespace DllSmClientMan
         //-------------------------------------
         // Destructor
         //
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+        protected virtual void Dispose(bool b)
         {
         }
 

@@ -156,13 +156,12 @@ namespace DllSmClientMan
             }
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool     GetConnectedIPolis()
         {
             return m_bConnectedIPolis;
         }
 
-        public void     SetConnectedIPolis([MarshalAs(UnmanagedType.U1)] bool b)
+        public void     SetConnectedIPolis(bool b)
         {
             m_bConnectedIPolis = b;
         }
@@ -642,7 +641,7 @@ namespace DllSmClientMan
             
             return address;
         }
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool Disposing)
+        protected virtual void Dispose(bool Disposing)
         {
             if (Disposing == true)
                 StopService();
