@@ -67,7 +67,7 @@ namespace DllSmClientMan
 
         public SmClientMan(DataCenter dc)
         {
-            bool flag = false;
+            bool bCreated = false;
 
             try
             {
@@ -76,7 +76,7 @@ namespace DllSmClientMan
                 this.m_bConnectMGMTThread = true;
                 this.m_ConnectMGMTThread = null;
                 this.m_DdnsManager = null;
-                { this.m_strClientIp = ""; }
+                this.m_strClientIp = "";
                 this.m_DataCenter = (MGDataCenter)dc;
                 this.m_nHeartBeatFailCnt = 0;
                 this.m_queEventData = new Queue<EventObj>();
@@ -86,9 +86,8 @@ namespace DllSmClientMan
                 this.m_SendEventThread.Name = "SendEventThread";
                 this.m_SendEventThread.Start();
 
-                Thread t = new Thread(new ThreadStart(this.SendMonitoringDataThread));
-                this.m_SendMonitoringDataThread = t;
-                t.Name = "SendMonitoringDataThread";
+                this.m_SendMonitoringDataThread = new Thread(new ThreadStart(this.SendMonitoringDataThread));
+                this.m_SendMonitoringDataThread.Name = "SendMonitoringDataThread";
                 this.m_SendMonitoringDataThread.Start();
 
                 this.m_ISystemSink = null;
@@ -99,15 +98,14 @@ namespace DllSmClientMan
                 this.m_nMediaGatewayUuid = Guid.Empty;
                 this.m_bFirstLoginOK = false;
                 this.m_ResourceSendTimer = new System.Threading.Timer(new TimerCallback(this.OnTimer_ResourceSend), this, 10000, 5000);
-                Guid nullGuid = Guid.Empty;
-                this.m_MediaGateway = new MediaGateway(nullGuid, nullGuid);
+                this.m_MediaGateway = new MediaGateway(Guid.Empty, Guid.Empty);
                 this.m_EventFilterDic = new Dictionary<uint, List<Guid>>();
 
-                flag = true;
+                bCreated = true;
             }
             finally
             {
-                if (!flag)
+                if (!bCreated)
                 {
                     this.Dispose();
                 }
